@@ -72,11 +72,9 @@ namespace MatchData
         {
             bool isMatch = true;
 
-            // This runs outside the try, so a row holding malformed XML throws out of
-            // GetMailAddressByMatchData instead of returning false.
-            xmldoc.LoadXml(matchData);
             try
             {
+                xmldoc.LoadXml(matchData);
                 XmlNodeList xmlNodeList = xmldoc.SelectSingleNode("ScheduleDefinition").ChildNodes;
 
                 // The first child is taken as the start time, and InitData must run before any
