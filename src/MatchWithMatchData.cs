@@ -88,9 +88,9 @@ namespace MatchData
             xmldoc.LoadXml(xml);
 
             string whichWeek = xmldoc["WhichWeek"].InnerText;
-            // Day 10 falling on a Wednesday (3) gives ceil(7/7)+1 = 2, so SecondWeek. A result
+            // Day 10 falling on a Wednesday (3) gives ceil(6/7)+1 = 2, so SecondWeek. A result
             // above 4 maps to "LastWeek".
-            int weekOfMonth = (int)Math.Ceiling((nowDt.Day - (int)(nowDt.DayOfWeek)) / 7.0) + 1;
+            int weekOfMonth = (int)Math.Ceiling((nowDt.Day - (int)(nowDt.DayOfWeek) - 1) / 7.0) + 1;
 
             return whichWeek == WhichWeekToName(weekOfMonth);
         }
