@@ -66,7 +66,11 @@ namespace SqlServerStub
                         else if (type == 0x10)
                             Send(stream, Concat(LoginAck(), Done(0, 0, 0)));
                         else if (type == 0x01)
-                            Send(stream, Select(Encoding.Unicode.GetString(payload, BitConverter.ToInt32(payload, 0), payload.Length - BitConverter.ToInt32(payload, 0)), folder));
+                        {
+                            // The query text follows ALL_HEADERS, whose first 4 bytes give its length.
+                            int headersLength = BitConverter.ToInt32(payload, 0);
+                            Send(stream, Select(Encoding.Unicode.GetString(payload, headersLength, payload.Length - headersLength), folder));
+                        }
                     }
                 }
                 catch (Exception ex)
