@@ -3,7 +3,6 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
-using System.Collections.Generic;
 using System.Xml;
 using System.Configuration;
 

@@ -1,5 +1,5 @@
 using System;
-using System.Web;
+using System.Reflection;
 using System.Xml;
 
 namespace MatchData
@@ -54,7 +54,7 @@ namespace MatchData
             // are combined with AND.
             foreach (XmlNode item in xmldoc.ChildNodes[0].ChildNodes)
             {
-                System.Reflection.MethodInfo mi = this.GetType().GetMethod(item.Name + "Function", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                MethodInfo mi = this.GetType().GetMethod(item.Name + "Function", BindingFlags.Instance | BindingFlags.Public);
 
                 object ret = mi.Invoke(this, new object[] { item.OuterXml });
 
@@ -130,7 +130,7 @@ namespace MatchData
             // An interval of n means the schedule runs every (n+1)-th week, measured from the week
             // that contains startDt.
             weekInterval++;
-            double matchNum = (Math.Abs((nowDt - startDt).TotalDays) + Convert.ToInt32(startDt.DayOfWeek) - 7) * 1.0 / 7.0 % weekInterval;
+            double matchNum = (Math.Abs((nowDt - startDt).TotalDays) + Convert.ToInt32(startDt.DayOfWeek) - 7) / 7.0 % weekInterval;
             return matchNum < 1;
         }
 
