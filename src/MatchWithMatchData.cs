@@ -167,9 +167,9 @@ namespace MatchData
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.LoadXml(xml);
 
-            string week = WeekToName(Convert.ToInt32(nowDt.DayOfWeek));
+            string dayOfWeek = DayOfWeekToName(Convert.ToInt32(nowDt.DayOfWeek));
 
-            XmlElement ele = xmldoc["DaysOfWeek"][week];
+            XmlElement ele = xmldoc["DaysOfWeek"][dayOfWeek];
             if (!(ele == null || !Convert.ToBoolean(ele.InnerText)))
                 return true;
 
@@ -215,21 +215,21 @@ namespace MatchData
             return retMonth;
         }
 
-        private string WeekToName(int week)
+        private string DayOfWeekToName(int dayOfWeek)
         {
-            string retWeek = "Sunday";
+            string retDayOfWeek = "Sunday";
 
-            switch (week)
+            switch (dayOfWeek)
             {
-                case 1: retWeek = "Monday"; break;
-                case 2: retWeek = "Tuesday"; break;
-                case 3: retWeek = "Wednesday"; break;
-                case 4: retWeek = "Thursday"; break;
-                case 5: retWeek = "Friday"; break;
-                case 6: retWeek = "Saturday"; break;
+                case 1: retDayOfWeek = "Monday"; break;
+                case 2: retDayOfWeek = "Tuesday"; break;
+                case 3: retDayOfWeek = "Wednesday"; break;
+                case 4: retDayOfWeek = "Thursday"; break;
+                case 5: retDayOfWeek = "Friday"; break;
+                case 6: retDayOfWeek = "Saturday"; break;
             }
 
-            return retWeek;
+            return retDayOfWeek;
         }
     }
 }
